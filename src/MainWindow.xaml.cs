@@ -1432,7 +1432,6 @@ namespace caption3
             this.Hide();
             cw.Hide();
             cw.Close();
-            this.Close();
         }
 
         #endregion

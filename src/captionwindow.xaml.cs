@@ -49,6 +49,7 @@ namespace caption3
 
             InitializeComponent();
             mw = mwo;
+            ContentRendered += (s, e) => window_rendered();
 
             Timeline.SetDesiredFrameRate(storyboard, int.Parse(mw.TextBox_FrameRate.Text));
         }
@@ -312,7 +313,7 @@ namespace caption3
                 }
                 if (double.IsNaN(double.Parse(mw.TextBox_veloChar.Text)))
                 {
-                    mw.TextBox_veloWord.Text = "100";
+                    mw.TextBox_veloChar.Text = "100";
                 }
             }
             catch
@@ -332,7 +333,7 @@ namespace caption3
             {
                 if (double.IsNaN(double.Parse(mw.TextBox_FrameRate.Text)))
                 {
-                    mw.TextBox_veloWord.Text = "60";
+                    mw.TextBox_FrameRate.Text = "60";
                 }
             }
             catch
