@@ -688,6 +688,7 @@ namespace caption3
                 cw.ScrollViewer_string.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
                 pauseTimeMillisec = 0;
                 cw.pauseTimeMillisec = 0;
+                cw.telop_index = 0;
                 // The interval is set again before each start so the timer ticks at
                 // dispacherTimerInterval.
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, dispacherTimerInterval);

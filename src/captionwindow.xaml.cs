@@ -36,7 +36,7 @@ namespace caption3
         bool windowSizeFlag;
 
         long telop_time;
-        int telop_index;
+        public int telop_index;
         double scrollValue;
         public double pauseTimeMillisec;
 
