@@ -217,7 +217,7 @@ namespace caption3
                                     comboBox_amine.SelectedIndex = int.Parse(valueString);
                                     break;
                                 case "フレームレート":
-                                    TextBox_FrameRate.Text = valueString;
+                                    TextBox_FrameRate.Text = Math.Max(1, int.Parse(valueString)).ToString();
                                     break;
 
                                 case "フォントサイズ":
@@ -376,6 +376,8 @@ namespace caption3
                 {
                     TextBox_FrameRate.Text = "60";
                 }
+                // The frame rate must be a whole number; anything else falls back to 60 below.
+                int.Parse(TextBox_FrameRate.Text);
             }
             catch
             {
@@ -869,6 +871,8 @@ namespace caption3
             }
 
             cw.fileRead();
+            // <I> and <N> change the shared font, so each read starts again from the chosen style.
+            font.FontStyle = TextBlock_string.FontStyle;
             stringArray.Clear();
             // Keeps child 0, TextBlock_string, whose font is the source for the font settings.
             Canvas_string.Children.RemoveRange(1, Canvas_string.Children.Count - 1);
@@ -922,10 +926,12 @@ namespace caption3
                 {
                     // ">"が見つからなければ、エラーを表示し、処理を終了する。
                     endStringIndex = telopText.IndexOf('>', currentStringIndex);
-                    // With an unclosed '<' parsing stops, and the blocks read so far are kept.
+                    // With an unclosed '<' parsing stops, and the blocks read so far are kept;
+                    // the unclosed tag and what follows it are dropped.
                     if (endStringIndex == -1)
                     {
                         MessageBox.Show("ファイル読み込みエラー<>不正");
+                        currentStringIndex = telopText.Length;
                         break;
                     }
                     stringArray.Add(telopText.Substring(searchIndex, endStringIndex - searchIndex + 1));
@@ -1063,7 +1069,8 @@ namespace caption3
                         case 'P':
                             // A pause is stored at the same index as its tag block, so
                             // stringArray, pauseTime, stringWidth and stringTime stay aligned.
-                            pauseTime[i] = int.Parse(((string)stringArray[i]).Substring(2, endStringIndex - 2));
+                            // A payload that is not a whole number leaves no pause, like an unknown tag.
+                            int.TryParse(((string)stringArray[i]).Substring(2, endStringIndex - 2), out pauseTime[i]);
                             break;
                         case 'I':
                             // Italic or normal style changes the shared font, so it affects every

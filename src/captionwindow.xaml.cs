@@ -136,6 +136,7 @@ namespace caption3
 
 
             //全クリア
+            mw.font.FontStyle = mw.TextBlock_string.FontStyle;
             stringArray.Clear();
             // Child 0 is TextBlock_string from the XAML and is kept. After this,
             // Canvas_string.Children[i + 1] is always the block for stringArray[i], and timeCalc
@@ -173,6 +174,7 @@ namespace caption3
                     if (nextCloseIndex == -1)
                     {
                         MessageBox.Show("ファイル読み込みエラー<>不正");
+                        nowReadStringNum = telopText.Length;
                         break;
                     }
                     stringArray.Add(telopText.Substring(nextIndexNum, nextCloseIndex - nextIndexNum + 1));
@@ -268,7 +270,7 @@ namespace caption3
                         case 'P':
                             // The pause is stored at the tag's own index, so pauseTime[i] != 0
                             // marks segment i as a pause rather than text.
-                            pauseTime[i] = int.Parse(((string)stringArray[i]).Substring(2, nextIndexNum - 2));
+                            int.TryParse(((string)stringArray[i]).Substring(2, nextIndexNum - 2), out pauseTime[i]);
                             break;
                         case 'I':
                             // This changes the shared mw.font, so every following text block
@@ -335,6 +337,8 @@ namespace caption3
                 {
                     mw.TextBox_FrameRate.Text = "60";
                 }
+                // The frame rate must be a whole number; anything else falls back to 60 below.
+                int.Parse(mw.TextBox_FrameRate.Text);
             }
             catch
             {
